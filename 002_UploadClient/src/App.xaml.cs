@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Serilog;
 using TransferClass;
+using TransferClass.Service;
 
 namespace UploadClient
 {

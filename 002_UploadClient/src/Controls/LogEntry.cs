@@ -1,4 +1,5 @@
 using System;
+using Caliburn.Micro;
 
 namespace UploadClient.Controls
 {

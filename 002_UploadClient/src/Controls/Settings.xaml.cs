@@ -23,7 +23,7 @@ namespace UploadClient.Controls
             {
                 this.textAuthUrl.Text = CoreService.instanceSettings.ClusterDetails.Authenticationurl;
                 this.textAuthUser.Text = CoreService.instanceSettings.ClusterDetails.username;
-                this.textAuthPw.Password = CoreService.instanceSettings.ClusterDetails.password;
+                this.textAuthPw.Password = string.IsNullOrWhiteSpace(CoreService.instanceSettings.ClusterDetails.password) ? "" : Encryption.Unprotect(CoreService.instanceSettings.ClusterDetails.password, "ENCRYPTION_KEY_PLACEHOLDER");
                 this.textServiceUrl.Text = CoreService.instanceSettings.ClusterDetails.ServiceUrl;
                 // The service address is shown as one text, host plus virtual directory, matching
                 // how Save splits it back apart.
@@ -50,8 +50,8 @@ namespace UploadClient.Controls
         {
             CoreService.instanceSettings.ClusterDetails.Authenticationurl = this.textAuthUrl.Text;
             CoreService.instanceSettings.ClusterDetails.username = this.textAuthUser.Text;
-            // The password is stored encrypted with Protect, and load hands the stored value
-            // straight to the PasswordBox.
+            // The password is stored encrypted with Protect, and load unprotects it for the
+            // PasswordBox.
             string hashedPassword = Encryption.Protect(this.textAuthPw.Password, "ENCRYPTION_KEY_PLACEHOLDER");
             CoreService.instanceSettings.ClusterDetails.password = hashedPassword;
             CoreService.instanceSettings.ClusterDetails.ClientAPIName = "DMXAuthenticate";

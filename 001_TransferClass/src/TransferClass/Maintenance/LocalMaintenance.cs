@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using IdentityModel.Client;
 using TransferAPI.Models;
 using TransferAPI.Helpers;
-using ComputerInfo;
 using UploadClass20.Models;
 using UploadClass20.Helpers;
 
@@ -223,6 +222,18 @@ namespace TransferClass.Maintenance
             {
                 profileResults.Results = "No Files To Move";
                 profileResults.Status = "Completed";
+            }
+            else
+            {
+                MoveToFolder = MoveToFolder.TrimEnd('\\');
+                var filesMoved = new List<string>();
+                foreach (var file in files)
+                {
+                    var destination = MoveToFolder + "\\" + Path.GetFileName(file);
+                    File.Move(file, destination);
+                    filesMoved.Add(destination);
+                }
+                profileResults.Results = JsonConvert.SerializeObject(filesMoved);
             }
 
             return profileResults;

@@ -1,0 +1,7 @@
+namespace TransferAPI.Helpers
+{
+    public enum ErrorCodes
+    {
+        OK
+    }
+}
