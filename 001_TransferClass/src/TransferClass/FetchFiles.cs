@@ -20,9 +20,9 @@ namespace TransferClass
         public static Task<List<FileInfo>> GetFiles(LocalProfile profile)
         {
             var extensions = Entries(profile.FileExtension);
-            var nameFilter = Entries(profile.FileNameFilter).Select(x => Glob.Parse(x, globOptions)).ToList();
-            var whiteList = Entries(profile.WhiteList).Select(x => Glob.Parse(x, globOptions)).ToList();
-            var blackList = Entries(profile.BlackList).Select(x => Glob.Parse(x, globOptions)).ToList();
+            var nameFilter = Globs(profile.FileNameFilter);
+            var whiteList = Globs(profile.WhiteList);
+            var blackList = Globs(profile.BlackList);
             var files = new DirectoryInfo(profile.PathName).GetFiles().Where(file =>
                 (!extensions.Any() || extensions.Any(x => string.Equals(x.TrimStart('*', '.'), file.Extension.TrimStart('.'), StringComparison.OrdinalIgnoreCase)))
                 && nameFilter.All(x => x.IsMatch(file.Name))
@@ -31,6 +31,11 @@ namespace TransferClass
                 && (profile.FileDayAgeLimit <= 0 || file.LastWriteTime > DateTime.Now.AddDays(-profile.FileDayAgeLimit))
                 && (profile.FileSizeLimit <= 0 || file.Length <= profile.FileSizeLimit)).ToList();
             return Task.FromResult(files);
+        }
+
+        private static List<Glob> Globs(string filter)
+        {
+            return Entries(filter).Select(x => Glob.Parse(x, globOptions)).ToList();
         }
 
         private static List<string> Entries(string filter)
