@@ -1,3 +1,4 @@
+// Stand-in for the transfer server: starts TransferServer on a prefix with data.json and a storage folder.
 using System;
 using System.IO;
 using System.Threading;

@@ -1,3 +1,4 @@
+// Stand-in for the transfer server: the clients, profiles and transfers it serves and stores.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;

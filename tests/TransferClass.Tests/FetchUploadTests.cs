@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using TransferApi;
 using TransferClass.Service;
 using Xunit;
 
@@ -91,12 +92,19 @@ namespace TransferClass.Tests
             await WaitFor(() => server.Data.Transfers.Any(x => x.Status == "Completed"));
             Write(Path.Combine(work, "2_Direct", "DirectUpload", "dropped.pdf"), "dropped");
             await WaitFor(() => File.Exists(Stored(2, "dropped.pdf")));
+            server.Stop();
+            server = new TransferServer(server.Data, Path.Combine(root, "storage"));
+            server.Start(CoreService.instanceSettings.ClusterDetails.ServiceUrl + "/");
+            Write(Path.Combine(source, "restarted.txt"), "restarted");
+            Write(Path.Combine(work, "2_Direct", "DirectUpload", "after.pdf"), "after");
+            await WaitFor(() => File.Exists(Stored(2, "after.pdf")) && server.Data.Transfers.Count(x => x.Status == "Completed") == 4);
             CoreService.StopService();
             Write(Path.Combine(source, "second.txt"), "second");
             await Task.Delay(2500);
 
-            Assert.Equal("first", File.ReadAllText(Directory.GetFiles(Path.Combine(root, "storage", "7", "1")).Single()));
+            Assert.Equal(new[] { "first", "restarted" }, Directory.GetFiles(Path.Combine(root, "storage", "7", "1")).Select(File.ReadAllText).OrderBy(x => x));
             Assert.Equal("dropped", File.ReadAllText(Stored(2, "dropped.pdf")));
+            Assert.Equal("after", File.ReadAllText(Stored(2, "after.pdf")));
         }
     }
 }

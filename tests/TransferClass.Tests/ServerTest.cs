@@ -25,7 +25,7 @@ namespace TransferClass.Tests
         protected readonly string root = Path.Combine(Path.GetTempPath(), "uploadclient-" + Guid.NewGuid().ToString("N"));
         protected readonly string source;
         protected readonly string work;
-        protected readonly TransferServer server;
+        protected TransferServer server;
         protected readonly Progress<LogEntry> progress = new Progress<LogEntry>();
 
         protected ServerTest()

@@ -23,17 +23,21 @@ namespace TransferClass.Service
         private static int running;
 
         /// <summary>
-        /// Signs in and loads the client when none is loaded yet, and its profiles when missing.
+        /// Signs in each time; loads the settings and the client when none is loaded yet, and its
+        /// profiles when missing.
         /// </summary>
         private static async Task Connect(IProgress<LogEntry> progress)
         {
             if (localClient == null)
             {
                 instanceSettings = ServiceSettings.LoadInstanceSettings();
-                if (await Authenticate.Login(progress, instanceSettings) == "Error")
-                {
-                    throw new InvalidOperationException("Unable to authenticate");
-                }
+            }
+            if (await Authenticate.Login(progress, instanceSettings) == "Error")
+            {
+                throw new InvalidOperationException("Unable to authenticate");
+            }
+            if (localClient == null)
+            {
                 localClient = await Functions.GetClientByKeyAsync(Encryption.Unprotect(instanceSettings.ClientKey, "ENCRYPTION_KEY_PLACEHOLDER"))
                     ?? throw new InvalidOperationException("No client for the service key");
             }
@@ -83,8 +87,8 @@ namespace TransferClass.Service
         }
 
         /// <summary>
-        /// One run: reload, fetch each enabled profile but DIRECT ones, upload, poll. A run still
-        /// going makes the next tick skip.
+        /// One run: sign in, reload, fetch each enabled profile but DIRECT ones, upload, poll. A run
+        /// still going makes the next tick skip.
         /// </summary>
         private static async Task RunService(IProgress<LogEntry> progress)
         {
@@ -94,6 +98,7 @@ namespace TransferClass.Service
             }
             try
             {
+                await Connect(progress);
                 await loadSettings(localClient.Id);
                 foreach (var profile in localProfiles.Where(x => x.Enabled && !string.Equals(x.TransferType, "DIRECT", StringComparison.OrdinalIgnoreCase)))
                 {
