@@ -15,7 +15,7 @@ namespace TransferClass.Tests
         {
             await Connect();
             var profile = CoreService.localProfiles.First(x => x.Id == 1);
-            profile.FileDynamicSubFolder = "missing|{yyyy}";
+            profile.FileDynamicSubFolder = "missing|{yyyy}|extra";
             profile.FileExtension = ".txt|log";
             profile.FileNameFilter = "*_*";
             profile.WhiteList = "report_*,data_*";
@@ -31,17 +31,18 @@ namespace TransferClass.Tests
             Write(Path.Combine(folder, "report_secret.txt"), "black");
             Write(Path.Combine(folder, "report_big.txt"), "more than ten bytes");
             File.SetLastWriteTime(Write(Path.Combine(folder, "report_old.txt"), "age"), DateTime.Now.AddDays(-6));
+            Write(Path.Combine(source, "extra", "report_2.txt"), "extra");
 
             var staged = await Fetch.FetchbyPath(progress, profile, work);
 
             var stamp = File.GetLastWriteTime(Path.Combine(folder, "report_1.txt")).ToString("yyyyMMddHHmmss");
             Assert.Contains("report_1_(FT" + stamp + ").txt", staged.Select(Path.GetFileName));
-            Assert.Equal(new[] { "data_1", "report_1" }, staged.Select(x => Path.GetFileName(x).Split('(')[0].TrimEnd('_')).OrderBy(x => x));
+            Assert.Equal(new[] { "data_1", "report_1", "report_2" }, staged.Select(x => Path.GetFileName(x).Split('(')[0].TrimEnd('_')).OrderBy(x => x));
             Assert.True(staged.All(File.Exists));
             Assert.Equal(staged.Select(Path.GetFileName).OrderBy(x => x), server.Data.Transfers.Where(x => x.Status == "Waiting").Select(x => x.FileName).OrderBy(x => x));
-            Assert.Equal(2, UploadFiles.fileTransfers.Count);
+            Assert.Equal(3, UploadFiles.fileTransfers.Count);
             Assert.Empty(await Fetch.FetchbyPath(progress, profile, work));
-            Assert.Equal(2, server.Data.Transfers.Count);
+            Assert.Equal(3, server.Data.Transfers.Count);
         }
 
         [Fact]

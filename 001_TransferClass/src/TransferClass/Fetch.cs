@@ -34,7 +34,7 @@ namespace TransferClass
 
         }
         /// <summary>
-        /// Returns the list from the last sub-folder that was fetched, not a union of all of them.
+        /// Returns the files staged from every sub-folder that was fetched.
         /// </summary>
         private static async Task<List<string>> FetchbyPathbyUser(IProgress<LogEntry> progress, LocalProfile transferDetails, string processPath)
         {
@@ -146,8 +146,7 @@ namespace TransferClass
                             Directory.CreateDirectory(uploadPath);
                         }
 
-                        // Overwrites the previous iteration's result.
-                        filesCaptured = await FetchFiles.TransferFiles(progress, files, uploadPath, fetchDetails);
+                        filesCaptured.AddRange(await FetchFiles.TransferFiles(progress, files, uploadPath, fetchDetails));
 
                     }
                     else

@@ -103,7 +103,7 @@ namespace TransferClass.Maintenance
                 {
                     /* Create a directory to store the files in */
                     upload = upload.TrimEnd('\\');
-                    var archiveFolder = upload + "\\" + DateTime.UtcNow.ToString("ddMMyyhhmmss");
+                    var archiveFolder = upload + "\\" + DateTime.UtcNow.ToString("ddMMyyHHmmss");
                     Directory.CreateDirectory(archiveFolder);
 
                     foreach (var file in uploadFiles)
@@ -149,7 +149,7 @@ namespace TransferClass.Maintenance
                 var uploadDirectories = new List<DirectoryInfo>();
                 var uploadDirectory = new DirectoryInfo(upload);
                 uploadDirectories.Add(uploadDirectory);
-                uploadDirectories = uploadDirectory.GetDirectories().ToList();
+                uploadDirectories.AddRange(uploadDirectory.GetDirectories());
                 directoryResults.Results = JsonConvert.SerializeObject(uploadDirectories);
             }
 
@@ -551,7 +551,11 @@ namespace TransferClass.Maintenance
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                fileResults.Results = ex.Message;
+                fileResults.Status = "Error";
+            }
 
             return fileResults;
         }
@@ -632,7 +636,7 @@ namespace TransferClass.Maintenance
             if (tempDirectory)
             {
                 destinationFolder = destinationFolder.TrimEnd('\\');
-                string archiveFolder = Path.Combine(destinationFolder, DateTime.UtcNow.ToString("ddMMyyhhmmss"));
+                string archiveFolder = Path.Combine(destinationFolder, DateTime.UtcNow.ToString("ddMMyyHHmmss"));
                 Directory.CreateDirectory(archiveFolder);
                 destinationFolder = archiveFolder;
             }
@@ -716,6 +720,9 @@ namespace TransferClass.Maintenance
             catch (Exception ex)
             {
                 Helper.Logger.Error(ex, "Error deleting files ");
+                deleteResults.Results = ex.Message;
+                deleteResults.Status = "Error";
+                deleteResults.Code = (int)System.Net.HttpStatusCode.InternalServerError;
             }
 
             return deleteResults;
