@@ -27,19 +27,20 @@ namespace UploadClient
                 {
                     FileName = e.Args[0].ToString();
                     // At least two arguments are needed. With only one, this throws into the catch
-                    // while Debug is still null, so no window is shown.
+                    // while Debug is still null, so the process exits with code 1.
                     FileData = e.Args[1].ToString();
                     Debug = e.Args.Length > 2 ? e.Args[2].ToString() : null; // debug is if the app should show - this way we can pass it as null and not worry about the typical way that array of args work
                     var returnString = await CoreService.DirectUpload(new Progress<TransferClass.Models.LogEntry>(msg => Console.WriteLine(msg.Message)), FileName, FileData);
                     // Only a third argument of "DEBUG", in any letter case, shows the result in a
-                    // window. Anything else ends the process with exit code 0.
+                    // window. Anything else ends the process: exit code 0 when the transfer
+                    // completed, 1 when it did not.
                     if (String.Equals(Debug, "DEBUG", StringComparison.OrdinalIgnoreCase))
                     {
                         var secondWindow = new MainWindow();
                         secondWindow.lbMessage.Text = "Success: " + FileName + " - " + returnString;
                         secondWindow.Show();
                     }
-                    else Environment.Exit(0);
+                    else Environment.Exit(returnString == "Completed" ? 0 : 1);
                 }
                 catch (Exception ex)
                 {
@@ -49,7 +50,11 @@ namespace UploadClient
                         secondWindow.lbMessage.Text = "Error: " + ex.Message;
                         secondWindow.Show();
                     }
-
+                    else
+                    {
+                        Console.WriteLine("Error: " + ex.Message);
+                        Environment.Exit(1);
+                    }
                 }
             }
             else

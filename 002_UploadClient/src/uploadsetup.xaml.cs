@@ -393,8 +393,8 @@ namespace UploadClient
             }
         }
         /// <summary>
-        /// Toggles the background service. timerStatus flips before the awaited call, so if start
-        /// or stop throws, the flag and the button text no longer agree.
+        /// Toggles the background service. timerStatus flips before the awaited call; a start or
+        /// stop that throws clears it, so the next click starts the service again.
         /// </summary>
         private async void btStart_Click(object sender, RoutedEventArgs e)
         {
@@ -446,6 +446,7 @@ namespace UploadClient
             }
             catch (Exception ex)
             {
+                timerStatus = false;
                 lbServiceStatus.Content = "Error actioning the service";
                 logOut.LogEntries.Add(new LogEntry
                 {
@@ -500,7 +501,7 @@ namespace UploadClient
                         Message = "Poll Server"
                     });
                     await Task.Run(async () => await TransferClass.Service.CoreService.PollServer(logentry, localId));
-                    btStartText.Text = "Polling Service Completed";
+                    lbServiceStatus.Content = "Polling Service Completed";
                     logOut.LogEntries.Add(new LogEntry
                     {
                         DateTime = DateTime.Now,
