@@ -58,7 +58,7 @@ namespace TransferClass
             var filePaths = new List<string>();
             // Stays true until some path exists, so a run where every folder is missing returns an
             // empty list.
-            var throwError = true;
+            var noPathExists = true;
             foreach (var dynamicSubFolder in dynamicSubDirectories)
             {
                 try
@@ -103,7 +103,7 @@ namespace TransferClass
                                 }
                             }
                         }
-                        throwError = false;
+                        noPathExists = false;
                         filePaths.Add(path);
                         // A per-folder copy so the resolved path and sub-folder reach the file
                         // search without altering the caller's profile.
@@ -160,7 +160,7 @@ namespace TransferClass
                     progress.Report(new LogEntry { Index = 1, level = 1, Message = "Unable to fetch path by user " + ex.Message });
                 }
             }
-            if (throwError)
+            if (noPathExists)
             {
                 return new List<string>();
             }

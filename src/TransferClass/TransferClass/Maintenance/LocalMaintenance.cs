@@ -284,15 +284,15 @@ namespace TransferClass.Maintenance
 
             try
             {
-                var upload = FileHelper.UploadLogFile();
-                if(upload.Equals("Error",StringComparison.OrdinalIgnoreCase))
+                var logText = FileHelper.UploadLogFile();
+                if(logText.Equals("Error",StringComparison.OrdinalIgnoreCase))
                 {
                     serviceResults.Status = "Error";
                     serviceResults.Message = "Unable to get the log file.";
                 }
                 else
                 {
-                    serviceResults.Results = upload;
+                    serviceResults.Results = logText;
                 }
                 return serviceResults;
             }
@@ -501,8 +501,7 @@ namespace TransferClass.Maintenance
 
             else
             {
-                var filesResults = returnFiles(upload);
-                fileResults.Results = JsonConvert.SerializeObject(filesResults);
+                fileResults.Results = JsonConvert.SerializeObject(returnFiles(upload));
             }
             return fileResults;
         }
@@ -540,14 +539,12 @@ namespace TransferClass.Maintenance
                     {
                         using (new Impersonator(localProfiles.First().PathDomain, localProfiles.First().PathUserName, localProfiles.First().PathPassword))
                         {
-                            var filesResults = returnFiles(transformedFolder);
-                            fileResults.Results = JsonConvert.SerializeObject(filesResults);
+                            fileResults.Results = JsonConvert.SerializeObject(returnFiles(transformedFolder));
                         }
                     }
                     else
                     {
-                        var filesResults = returnFiles(transformedFolder);
-                        fileResults.Results = JsonConvert.SerializeObject(filesResults);
+                        fileResults.Results = JsonConvert.SerializeObject(returnFiles(transformedFolder));
                     }
                 }
             }
@@ -731,16 +728,15 @@ namespace TransferClass.Maintenance
 
         private static List<string> DeleteFilesImpersonate(List<string> sourceFiles)
         {
-            var filesMoved = new List<string>();
+            var filesDeleted = new List<string>();
             foreach (var file in sourceFiles)
             {
                 try
                 {
                     if (File.Exists(file))
                     {
-                        var filename = Path.GetFileName(file);
                         File.Delete(file);
-                        filesMoved.Add(file);
+                        filesDeleted.Add(file);
                     }
                 }
                 catch (Exception ex)
@@ -748,7 +744,7 @@ namespace TransferClass.Maintenance
                     Helper.Logger.Error(ex, "Error deleting a file " + file);
                 }
             }
-            return filesMoved;
+            return filesDeleted;
         }
 
         public static async Task<string> InitaliseWorkingFolders()

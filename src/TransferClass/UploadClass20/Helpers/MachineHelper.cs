@@ -20,20 +20,18 @@ namespace UploadClass20.Helpers
         public static List<MachineDriveInfo> GetDrives()
         {
             var collection = new List<MachineDriveInfo>();
-            var allDrives = DriveInfo.GetDrives();
-            foreach (var drive in allDrives)
+            foreach (var drive in DriveInfo.GetDrives())
             {
                 // TotalFreeSpace and TotalSize throw when the drive is not ready, so each drive is
                 // guarded separately.
                 try
                 {
-                    var dDrive = new MachineDriveInfo
+                    collection.Add(new MachineDriveInfo
                     {
                         Name = drive.Name,
                         TotalFreeSpace = drive.TotalFreeSpace,
                         TotalSize = drive.TotalSize
-                    };
-                    collection.Add(dDrive);
+                    });
                 }
                 catch (Exception)
                 {
@@ -80,8 +78,7 @@ namespace UploadClass20.Helpers
 
 
                 // ApplicationMemory
-                var mem = GC.GetTotalMemory(forceFullCollection: true);
-                info.ApplicationMemory = mem;
+                info.ApplicationMemory = GC.GetTotalMemory(forceFullCollection: true);
 
                 // Process Details 
                 using (Process proc = Process.GetCurrentProcess())
