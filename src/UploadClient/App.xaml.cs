@@ -25,11 +25,11 @@ namespace UploadClient
             {
                 try
                 {
-                    FileName = e.Args[0].ToString();
+                    FileName = e.Args[0];
                     // At least two arguments are needed. With only one, this throws into the catch
                     // while Debug is still null, so the process exits with code 1.
-                    FileData = e.Args[1].ToString();
-                    Debug = e.Args.Length > 2 ? e.Args[2].ToString() : null; // debug is if the app should show - this way we can pass it as null and not worry about the typical way that array of args work
+                    FileData = e.Args[1];
+                    Debug = e.Args.Length > 2 ? e.Args[2] : null; // debug is if the app should show - this way we can pass it as null and not worry about the typical way that array of args work
                     var returnString = await CoreService.DirectUpload(new Progress<TransferClass.Models.LogEntry>(msg => Console.WriteLine(msg.Message)), FileName, FileData);
                     // Only a third argument of "DEBUG", in any letter case, shows the result in a
                     // window. Anything else ends the process: exit code 0 when the transfer

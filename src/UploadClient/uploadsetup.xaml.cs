@@ -67,7 +67,6 @@ namespace UploadClient
                         {
                             lbWorking.Content = TransferClass.Service.CoreService.localClient.WorkingDirectory;
                             lbClientName.Content = TransferClass.Service.CoreService.localClient.Name;
-                            TransferClass.Service.CoreService.localClient.Id = TransferClass.Service.CoreService.localClient.Id;
                             imService.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("Image/tick.png", UriKind.Relative));
 
                             // Only the exact text "Success" counts as a usable folder; any other
@@ -342,7 +341,7 @@ namespace UploadClient
                 {
                     // Malformed JSON or an unreadable file throws into the catch below before any
                     // setting is changed.
-                    var license = (License)JsonConvert.DeserializeObject(File.ReadAllText(dialog.FileName), typeof(License));
+                    var license = JsonConvert.DeserializeObject<License>(File.ReadAllText(dialog.FileName));
 
                     // A first import has no cluster details yet, so they are created here;
                     // instanceSettings itself must already exist.
@@ -353,9 +352,7 @@ namespace UploadClient
 
                     TransferClass.Service.CoreService.instanceSettings.ClusterDetails.Authenticationurl = license.AuthorisationUrl;
                     TransferClass.Service.CoreService.instanceSettings.ClusterDetails.username = license.AuthorisationName;
-                    var protectedPassword = Encryption.Protect(license.AuthorisationSecret, "ENCRYPTION_KEY_PLACEHOLDER");
-
-                    TransferClass.Service.CoreService.instanceSettings.ClusterDetails.password = protectedPassword;
+                    TransferClass.Service.CoreService.instanceSettings.ClusterDetails.password = Encryption.Protect(license.AuthorisationSecret, "ENCRYPTION_KEY_PLACEHOLDER");
                     //set to type of connection
                     TransferClass.Service.CoreService.instanceSettings.ClusterDetails.ClientAPIName = "SOLDANEXAuthenticate";
                     if (Uri.TryCreate(license.ServiceUrl, UriKind.Absolute,
@@ -370,9 +367,7 @@ namespace UploadClient
                         TransferClass.Service.CoreService.instanceSettings.ClusterDetails.serviceVirtualDirectory = ""; // maintain only the Url and no virtual directory
                     }
                     //save the customer key
-                    var protectedKey = Encryption.Protect(license.ServiceKey, "ENCRYPTION_KEY_PLACEHOLDER");
-
-                    TransferClass.Service.CoreService.instanceSettings.ClientKey = protectedKey;
+                    TransferClass.Service.CoreService.instanceSettings.ClientKey = Encryption.Protect(license.ServiceKey, "ENCRYPTION_KEY_PLACEHOLDER");
                     // Settings are saved before testSystem runs, so the imported values are kept
                     // even if the checks then fail.
                     ServiceSettings.SaveInstanceSettings(TransferClass.Service.CoreService.instanceSettings);
@@ -405,7 +400,7 @@ namespace UploadClient
                 if (!timerStatus)
                 {
                     timerStatus = true;
-                    var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
+                    var progress = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
                     {
                         DateTime = DateTime.Now,
                         Index = msg.Index,
@@ -415,7 +410,7 @@ namespace UploadClient
 
                     // InitialiseUploadService runs on the thread pool so the window stays
                     // responsive while it starts.
-                    await Task.Run(async () => await TransferClass.Service.CoreService.InitialiseUploadService(logentry, true));
+                    await Task.Run(async () => await TransferClass.Service.CoreService.InitialiseUploadService(progress, true));
 
                     logOut.LogEntries.Add(new LogEntry
                     {
@@ -430,14 +425,6 @@ namespace UploadClient
                 else
                 {
                     timerStatus = false;
-                    var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
-                    {
-                        DateTime = DateTime.Now,
-                        Index = msg.Index,
-                        Message = msg.Message,
-                        level = msg.level
-                    }));
-
                     await Task.Run(() => TransferClass.Service.CoreService.StopService());
                     lbServiceStatus.Content = "Service Stopped";
                     btStartText.Text = "Start";
@@ -467,7 +454,7 @@ namespace UploadClient
             {
                 logOut.LogEntries.Clear();
 
-                var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
+                var progress = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
                 {
                     DateTime = DateTime.Now,
                     Index = msg.Index,
@@ -476,7 +463,7 @@ namespace UploadClient
                 }));
 
                 //get client details
-                var authentication = await TransferClass.Service.Authenticate.Login(logentry, TransferClass.Service.CoreService.instanceSettings);
+                var authentication = await TransferClass.Service.Authenticate.Login(progress, TransferClass.Service.CoreService.instanceSettings);
 
                 if (authentication != "Error")
                 {
@@ -500,7 +487,7 @@ namespace UploadClient
                         Index = 1,
                         Message = "Poll Server"
                     });
-                    await Task.Run(async () => await TransferClass.Service.CoreService.PollServer(logentry, localId));
+                    await Task.Run(async () => await TransferClass.Service.CoreService.PollServer(progress, localId));
                     lbServiceStatus.Content = "Polling Service Completed";
                     logOut.LogEntries.Add(new LogEntry
                     {
@@ -540,7 +527,7 @@ namespace UploadClient
                     Index = 1,
                     Message = "Upload Send"
                 });
-                var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
+                var progress = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
                 {
                     DateTime = DateTime.Now,
                     Index = msg.Index,
@@ -551,7 +538,7 @@ namespace UploadClient
                 var uploads = new List<TransferLocal>();
                 // The result is assigned inside the lambda, so uploads is read only after the
                 // awaited task completes.
-                await Task.Run(async () => uploads = await UploadFiles.UploadSendAsync(logentry, 5, 10));
+                await Task.Run(async () => uploads = await UploadFiles.UploadSendAsync(progress, 5, 10));
 
                 uploads.ForEach(upload =>
                 {
@@ -598,7 +585,7 @@ namespace UploadClient
                 });
 
                 loadInstanceSettings();
-                var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
+                var progress = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
                 {
                     DateTime = DateTime.Now,
                     Index = msg.Index,
@@ -607,7 +594,7 @@ namespace UploadClient
                 }));
 
                 var bounceBack = "No Bounce";
-                await Task.Run(async () => bounceBack = await TransferClass.Service.Authenticate.Bounce(logentry));
+                await Task.Run(async () => bounceBack = await TransferClass.Service.Authenticate.Bounce(progress));
 
                 logOut.LogEntries.Add(new LogEntry
                 {
@@ -678,14 +665,14 @@ namespace UploadClient
         /// </summary>
         private async void Label_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var logentry = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
+            var progress = new Progress<TransferClass.Models.LogEntry>(msg => logOut.AddLog(new LogEntry
             {
                 DateTime = DateTime.Now,
                 Index = msg.Index,
                 Message = msg.Message,
                 level = msg.level
             }));
-            await CoreService.DirectUpload(logentry, @"C:\ProgramData\DefaultPrintLocation\test.pdf", "test_(dt)3(_dt)(dg)3(_dg)(loc)21(_loc)(mt)0(_mt).pdf");
+            await CoreService.DirectUpload(progress, @"C:\ProgramData\DefaultPrintLocation\test.pdf", "test_(dt)3(_dt)(dg)3(_dg)(loc)21(_loc)(mt)0(_mt).pdf");
         }
     }
 }

@@ -36,8 +36,7 @@ namespace UploadClient.Controls
                 // decrypt it.
                 if (!string.IsNullOrWhiteSpace(CoreService.instanceSettings.ClientKey))
                 {
-                    string unencrypted = Encryption.Unprotect(CoreService.instanceSettings.ClientKey, "ENCRYPTION_KEY_PLACEHOLDER");
-                    this.textServiceId.Text = unencrypted;
+                    this.textServiceId.Text = Encryption.Unprotect(CoreService.instanceSettings.ClientKey, "ENCRYPTION_KEY_PLACEHOLDER");
                 }
             }
             catch (Exception ex)
@@ -52,13 +51,10 @@ namespace UploadClient.Controls
             CoreService.instanceSettings.ClusterDetails.username = this.textAuthUser.Text;
             // The password is stored encrypted with Protect, and load unprotects it for the
             // PasswordBox.
-            string hashedPassword = Encryption.Protect(this.textAuthPw.Password, "ENCRYPTION_KEY_PLACEHOLDER");
-            CoreService.instanceSettings.ClusterDetails.password = hashedPassword;
+            CoreService.instanceSettings.ClusterDetails.password = Encryption.Protect(this.textAuthPw.Password, "ENCRYPTION_KEY_PLACEHOLDER");
             CoreService.instanceSettings.ClusterDetails.ClientAPIName = "DMXAuthenticate";
-            Uri result;
-            if (Uri.TryCreate(this.textServiceUrl.Text, UriKind.Absolute, out result))
+            if (Uri.TryCreate(this.textServiceUrl.Text, UriKind.Absolute, out Uri url))
             {
-                Uri url = new Uri(this.textServiceUrl.Text);
                 CoreService.instanceSettings.ClusterDetails.ServiceUrl = url.Scheme + "://" + url.Authority;
                 CoreService.instanceSettings.ClusterDetails.serviceVirtualDirectory = url.LocalPath;
             }
@@ -67,8 +63,7 @@ namespace UploadClient.Controls
                 CoreService.instanceSettings.ClusterDetails.ServiceUrl = this.textServiceUrl.Text;
                 CoreService.instanceSettings.ClusterDetails.serviceVirtualDirectory = "";
             }
-            string encryptedPassword = Encryption.Protect(this.textServiceId.Text, "ENCRYPTION_KEY_PLACEHOLDER");
-            CoreService.instanceSettings.ClientKey = encryptedPassword;
+            CoreService.instanceSettings.ClientKey = Encryption.Protect(this.textServiceId.Text, "ENCRYPTION_KEY_PLACEHOLDER");
             // Everything must be set on instanceSettings before this call, since the whole object
             // is saved at once.
             ServiceSettings.SaveInstanceSettings(CoreService.instanceSettings);
